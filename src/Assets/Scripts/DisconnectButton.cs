@@ -1,0 +1,13 @@
+using Mirror;
+using UnityEngine;
+
+public class DisconnectButton : MonoBehaviour
+{
+    public void Disconnect()
+    {
+        if (NetworkServer.active) FindObjectOfType<NetworkManager>().StopServer();
+        else if (NetworkClient.isHostClient) FindObjectOfType<NetworkManager>().StopHost();
+        else if (NetworkClient.active) FindObjectOfType<NetworkManager>().StopClient();
+    }
+
+}

@@ -1,0 +1,11 @@
+using UnityEngine;
+
+public class ColoredBlock : Block
+{
+    public Color BlockColor;
+
+    void Start()
+    {
+        renderer.color = BlockColor;
+    }
+}

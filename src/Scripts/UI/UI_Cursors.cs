@@ -1,0 +1,62 @@
+using System.Collections.Generic;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.UI;
+using Mirror;
+
+public partial class UICursorManager : NetworkBehaviour
+{
+    public PlayerCursor CursorTemplate;
+    public readonly SyncList<string> players = new SyncList<string>();
+
+    Dictionary<Player, PlayerCursor> cursors = new Dictionary<Player, PlayerCursor>();
+
+    public static UICursorManager instance;
+    private void Awake()
+    {
+        instance = this;
+    }
+
+    public override void OnStartClient()
+    {
+        CursorTemplate.gameObject.SetActive(false);
+        print(NetworkClient.connection.address);
+        players.Callback += OnPlayerListUpdate;
+        for (int i = 0; i < players.Count; i++)
+        {
+            OnPlayerListUpdate(0, i, "", players[i]);
+        }
+    }
+
+    public void AddPlayer(Player p)
+    {
+        players.Add(p.Username);
+    }
+
+    [Command]
+    public void Cmd_RemovePlayer(string name)
+    {
+        players.Remove(name);
+    }
+
+    [Client]
+    void Client_AddPlayer(string p)
+    {
+        Player targetPlayer = Player.Find(p);
+        PlayerCursor cursor = Instantiate(CursorTemplate.gameObject, transform).GetComponent<PlayerCursor>();
+        cursor.gameObject.SetActive(true);
+        cursor.Init(targetPlayer);
+        cursors.Add(targetPlayer, cursor);
+    }
+
+    [Client]
+    void Client_RemovePlayer(string p)
+    {
+        Player targetPlayer = Player.Find(p);
+        if (targetPlayer != null && cursors.ContainsKey(targetPlayer))
+        {
+            Destroy(cursors[targetPlayer].gameObject);
+            cursors.Remove(targetPlayer);
+        }
+    }
+}
