@@ -1,6 +1,13 @@
 using System.Text;
 using UnityEngine;
 
+[System.Serializable]
+public class UserData
+{
+    public string name;
+    public Color color;
+}
+
 public static class User
 {
     public static UserData data { get; private set; }

@@ -30,6 +30,11 @@ public partial class ChatService : NetworkBehaviour
         foreach (string log in GlobalChatLogs) ReceiveMessage(log, false);
     }
 
+    void ChatLogUpdate(SyncList<string>.Operation op, int index, string oldItem, string newItem)
+    {
+        if (op == SyncList<string>.Operation.OP_ADD && isClient) ReceiveMessage(newItem);
+    }
+
     void ReceiveMessage(string message, bool fx = true)
     {
         chatLogs.Add(message);

@@ -28,8 +28,8 @@ public class ServerDetails
 public class ServerBrowser : MonoBehaviour
 {
     [Header("API")]
-    string masterServerUrl = "http://203.0.113.1:8889/list";
-    string communicationKey = "YOUR_SERVER_LIST_KEY";
+    string masterServerUrl = Constants.SERVER_LIST_POST_ADDRESS;
+    string communicationKey = Constants.SERVER_LIST_COMMKEY;
     public int refreshInterval = 30;
 
     [Header("UI")]

@@ -42,14 +42,14 @@ public class Commands
             exec.SendMessageToPlayer("Invalid permission");
             return;
         }
-        Debug.Log(target.permissions.GetType().GetProperty(perm).GetValue(null));
+        Debug.Log(target.permissions.GetType().GetField(perm).GetValue(target.permissions));
         string val = exec.args.Length > 3 ? exec.args[3].ToLower() : null;
         if (val != bool.FalseString.ToLower() && val != bool.TrueString.ToLower())
         {
             exec.SendMessageToPlayer("Invalid value");
             return;
         }
-        target.permissions.GetType().GetProperty(perm).SetValue(null, bool.Parse(val));
+        target.permissions.GetType().GetField(perm).SetValue(target.permissions, bool.Parse(val));
         PlayerSpecificPermissions playerPerms = PermissionManager.settings.playerSpecificPermissions.Where(x => x.playerName == target.Username).FirstOrDefault();
         if (playerPerms == null) {
             PermissionManager.settings.playerSpecificPermissions.Add(new PlayerSpecificPermissions(){

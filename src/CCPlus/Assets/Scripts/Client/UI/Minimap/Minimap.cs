@@ -45,7 +45,7 @@ public class Minimap : MonoBehaviour
 
     public void SetCameraToCursor()
     {
-
+        CameraController.instance.SetPosition(UIToWorld(rectTransform.InverseTransformPoint(Input.mousePosition)));
     }
 
     void UpdateIcons()
