@@ -234,9 +234,10 @@ namespace UnityEngine
             foreach (GameObject g in objects.ToArray())
                 if (g.scene != null && g.scene != "DontDestroyOnLoad" && g.transform.parent == null) DestroyNow(g);
             activeScene = name;
+            int first = objects.Count;
             loading++;
             try { scenes[name](); } finally { loading--; }
-            foreach (GameObject g in objects.ToArray()) if (g.scene == name && g.activeInHierarchy) AwakeObject(g);
+            foreach (GameObject g in objects.Skip(first).ToArray()) if (g.activeInHierarchy) AwakeObject(g);
             SceneManager.sceneLoaded?.Invoke(new Scene { name = name }, LoadSceneMode.Single);
         }
 
