@@ -73,7 +73,6 @@ namespace UnityEngine
         public T GetComponent<T>() => components.Where(c => !c.destroyed).OfType<T>().FirstOrDefault();
         public Component GetComponent(Type type) => components.FirstOrDefault(c => !c.destroyed && type.IsInstanceOfType(c));
         public T[] GetComponents<T>() => components.Where(c => !c.destroyed).OfType<T>().ToArray();
-        public T GetComponentInChildren<T>() => GetComponent<T>() ?? transform.children.Select(t => t.gameObject.GetComponentInChildren<T>()).FirstOrDefault(c => c != null);
     }
 
     public class Component : Object
@@ -82,7 +81,6 @@ namespace UnityEngine
         public Transform transform => gameObject.transform;
         public override string name { get => gameObject.name; set => gameObject.name = value; }
         public T GetComponent<T>() => gameObject.GetComponent<T>();
-        public T GetComponentInChildren<T>() => gameObject.GetComponentInChildren<T>();
     }
 
     public class Behaviour : Component
@@ -105,10 +103,8 @@ namespace UnityEngine
         }
         public void StopAllCoroutines() => Engine.coroutines.RemoveAll(c => c.owner == this);
 
-        public void Invoke(string methodName, float time) => InvokeRepeating(methodName, time, -1);
         public void InvokeRepeating(string methodName, float time, float repeatRate) =>
             Engine.invokes.Add(new Engine.Invocation { target = this, method = methodName, at = Time.time + time, repeat = repeatRate });
-        public void CancelInvoke() => Engine.invokes.RemoveAll(i => i.target == this);
         public void CancelInvoke(string methodName) => Engine.invokes.RemoveAll(i => i.target == this && i.method == methodName);
     }
 
@@ -133,8 +129,6 @@ namespace UnityEngine
         public Vector3 localScale = new Vector3(1, 1, 1);
 
         public Transform parent { get => parentTransform; set => SetParent(value); }
-        public int childCount => children.Count;
-        public Transform GetChild(int index) => children[index];
 
         public void SetParent(Transform newParent, bool worldPositionStays = true)
         {
@@ -341,7 +335,7 @@ namespace UnityEngine
                 foreach (KeyValuePair<Object, Object> pair in map.Where(p => p.Key is Component).ToArray())
                     for (Type t = pair.Key.GetType(); t != typeof(Component); t = t.BaseType)
                         foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-                            if (!f.IsInitOnly && !f.IsNotSerialized && (f.IsPublic || f.IsDefined(typeof(SerializeField))))
+                            if (!f.IsInitOnly && !f.IsDefined(typeof(NonSerializedAttribute)) && (f.IsPublic || f.IsDefined(typeof(SerializeField))))
                                 f.SetValue(pair.Value, MapValue(f.GetValue(pair.Key), map));
             }
             finally { loading--; }
@@ -407,7 +401,7 @@ namespace UnityEngine
     public static class Input
     {
         static HashSet<KeyCode> held = new HashSet<KeyCode>(), down = new HashSet<KeyCode>();
-        static bool[] buttons = new bool[3], buttonsDown = new bool[3];
+        static bool[] buttons = new bool[3];
         public static Vector3 mousePosition;
         public static float scrollDelta;
 
@@ -415,7 +409,6 @@ namespace UnityEngine
         public static bool GetKey(KeyCode key) => held.Contains(key);
         public static bool GetKeyDown(KeyCode key) => down.Contains(key);
         public static bool GetMouseButton(int button) => buttons[button];
-        public static bool GetMouseButtonDown(int button) => buttonsDown[button];
 
         public static float GetAxisRaw(string axis)
         {
@@ -434,12 +427,8 @@ namespace UnityEngine
             if (pressed && held.Add(key)) down.Add(key);
             if (!pressed) held.Remove(key);
         }
-        public static void SetMouseButton(int button, bool pressed)
-        {
-            if (pressed && !buttons[button]) buttonsDown[button] = true;
-            buttons[button] = pressed;
-        }
-        internal static void EndFrame() { down.Clear(); buttonsDown = new bool[3]; scrollDelta = 0; }
+        public static void SetMouseButton(int button, bool pressed) => buttons[button] = pressed;
+        internal static void EndFrame() { down.Clear(); scrollDelta = 0; }
         internal static void Clear() { EndFrame(); held.Clear(); buttons = new bool[3]; }
     }
 
@@ -489,7 +478,6 @@ namespace UnityEngine
     public static class Debug
     {
         public static void Log(object message) => Console.WriteLine(message);
-        public static void LogWarning(object message) => Console.WriteLine("Warning: " + message);
         public static void LogError(object message) => Console.Error.WriteLine("Error: " + message);
         public static void LogException(Exception e) => Console.Error.WriteLine(e);
     }
@@ -570,10 +558,5 @@ namespace UnityEngine.SceneManagement
         public static UnityAction<Scene, LoadSceneMode> sceneLoaded;
         public static Scene GetActiveScene() => new Scene { name = Engine.activeScene };
         public static void LoadScene(string sceneName) => Engine.LoadScene(sceneName);
-        public static AsyncOperation LoadSceneAsync(string sceneName)
-        {
-            Engine.LoadScene(sceneName);
-            return new AsyncOperation { isDone = true };
-        }
     }
 }

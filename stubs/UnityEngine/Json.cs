@@ -93,17 +93,10 @@ namespace UnityEngine
         }
 
         public static string GetString(string key, string defaultValue = "") => Values.TryGetValue(key, out string value) ? value : defaultValue;
-        public static bool HasKey(string key) => Values.ContainsKey(key);
 
         public static void SetString(string key, string value)
         {
             Values[key] = value;
-            Save();
-        }
-
-        public static void DeleteAll()
-        {
-            Values.Clear();
             Save();
         }
 
