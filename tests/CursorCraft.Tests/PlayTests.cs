@@ -116,6 +116,8 @@ public class PlayTests : GameTest
         Assert.Equal("<i>Ann whispers: psst</i>", Chat.Last());
         Say("/w Bob psst");
         Assert.Equal("Player not found", Chat.Last());
+        Say("/w Ann");
+        Assert.Equal("Message cannot be blank", Chat.Last());
 
         Say("/perm Ann placeBlocks false");
         Assert.False(Local.permissions.placeBlocks);
@@ -125,6 +127,8 @@ public class PlayTests : GameTest
         Assert.Null(World.Client_GetBlock(cell));
 
         Say("/perm Ann administrator false");
+        Say("/help");
+        Assert.DoesNotContain("/kick", Chat.Last());
         Say("/kick Ann");
         Assert.Equal("<color=#FF0000>This command requires admin priviledges</color>", Chat.Last());
         Local.permissions.administrator = true;

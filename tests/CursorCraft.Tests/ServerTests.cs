@@ -92,6 +92,8 @@ public class ServerTests : GameTest
         CCNetworkManager.JoinServer("localhost");
         Frames(2);
         Assert.Equal(1, JsonUtility.FromJson<ServerListResponse>(ListServer("list")).servers.Single().players);
+        NetworkManager.singleton.StopClient();
+        Assert.Equal(0, JsonUtility.FromJson<ServerListResponse>(ListServer("list")).servers.Single().players);
         CursorCraftStart.Quit();
         Assert.Equal(0, JsonUtility.FromJson<ServerListResponse>(ListServer("list")).count);
     }
