@@ -175,16 +175,18 @@ namespace Mirror
         {
             if (!NetworkServer.connections.Remove(conn.connectionId)) return;
             OnServerDisconnect(conn);
-            if (conn == NetworkServer.local) StopClient();
+            if (conn == NetworkServer.local) ClientStopped();
         }
 
         public void StopClient()
         {
-            if (NetworkServer.local != null && NetworkServer.connections.ContainsKey(NetworkServer.local.connectionId))
-            {
-                ServerDisconnect(NetworkServer.local);
-                return;
-            }
+            if (NetworkServer.local != null) ServerDisconnect(NetworkServer.local);
+            else ClientStopped();
+        }
+
+        /// <summary>The client side of a stop: its state cleared, OnStopClient, the offline scene once nothing runs.</summary>
+        void ClientStopped()
+        {
             bool wasConnected = NetworkClient.isConnected;
             NetworkServer.local = null;
             NetworkClient.isConnected = NetworkClient.isConnecting = NetworkClient.isHostClient = false;

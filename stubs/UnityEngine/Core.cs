@@ -227,6 +227,7 @@ namespace UnityEngine
         {
             foreach (GameObject g in objects.ToArray())
                 if (g.scene != null && g.scene != "DontDestroyOnLoad" && g.transform.parent == null) DestroyNow(g);
+            Sweep();
             activeScene = name;
             int first = objects.Count;
             loading++;
@@ -265,6 +266,7 @@ namespace UnityEngine
                 else o.destroyed = true;
             }
             destroyQueue.Clear();
+            Sweep();
             Input.EndFrame();
         }
 
@@ -288,9 +290,14 @@ namespace UnityEngine
             }
             g.destroyed = true;
             g.transform.parent?.children.Remove(g.transform);
-            objects.Remove(g);
-            coroutines.RemoveAll(c => c.owner.gameObject == g);
-            invokes.RemoveAll(i => i.target.gameObject == g);
+        }
+
+        /// <summary>Forgets destroyed objects and their coroutines and invokes, in one pass after a batch of destroys.</summary>
+        static void Sweep()
+        {
+            objects.RemoveAll(g => g.destroyed);
+            coroutines.RemoveAll(c => !c.owner);
+            invokes.RemoveAll(i => !i.target);
         }
 
         internal static void AwakeTree(GameObject g)
@@ -335,7 +342,7 @@ namespace UnityEngine
                 foreach (KeyValuePair<Object, Object> pair in map.Where(p => p.Key is Component).ToArray())
                     for (Type t = pair.Key.GetType(); t != typeof(Component); t = t.BaseType)
                         foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-                            if (!f.IsInitOnly && !f.IsDefined(typeof(NonSerializedAttribute)) && (f.IsPublic || f.IsDefined(typeof(SerializeField))))
+                            if (IsSerialized(f))
                                 f.SetValue(pair.Value, MapValue(f.GetValue(pair.Key), map));
             }
             finally { loading--; }
@@ -345,6 +352,10 @@ namespace UnityEngine
             AwakeTree(clone);
             return map[original];
         }
+
+        /// <summary>Unity's rule for the fields it serializes: public or [SerializeField], not [NonSerialized], not readonly.</summary>
+        internal static bool IsSerialized(FieldInfo f) =>
+            !f.IsInitOnly && !f.IsDefined(typeof(NonSerializedAttribute)) && (f.IsPublic || f.IsDefined(typeof(SerializeField)));
 
         static GameObject CopyTree(GameObject source, Dictionary<Object, Object> map)
         {

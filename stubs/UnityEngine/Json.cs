@@ -40,14 +40,14 @@ namespace UnityEngine
 
         static bool IsList(Type type) => type.IsArray || typeof(IList).IsAssignableFrom(type);
 
-        // Unity's rules: instance fields only, public or [SerializeField], not [NonSerialized] or readonly, no dictionaries.
+        // Unity's rules: the instance fields Engine.IsSerialized takes, no dictionaries.
         class FieldResolver : DefaultContractResolver
         {
             protected override List<MemberInfo> GetSerializableMembers(Type type) => Fields(type).ToList<MemberInfo>();
 
             static IEnumerable<FieldInfo> Fields(Type type) => type == null || type == typeof(object) || type == typeof(Object) ? Enumerable.Empty<FieldInfo>() :
                 Fields(type.BaseType).Concat(type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly).Where(f =>
-                    (f.IsPublic || f.IsDefined(typeof(SerializeField))) && !f.IsDefined(typeof(NonSerializedAttribute)) && !f.IsInitOnly && !typeof(IDictionary).IsAssignableFrom(f.FieldType)));
+                    Engine.IsSerialized(f) && !typeof(IDictionary).IsAssignableFrom(f.FieldType)));
 
             protected override JsonProperty CreateProperty(MemberInfo member, MemberSerialization memberSerialization)
             {
