@@ -57,6 +57,17 @@ public abstract class GameTest : IDisposable
 
     protected static void Frames(int count) => CursorCraftStart.Frame(count);
 
+    /// <summary>Runs frames in real time, as the start does, until another process's answer has come (at most 20 s).</summary>
+    protected static void Until(Func<bool> done)
+    {
+        for (int i = 0; !done(); i++)
+        {
+            Assert.True(i < 1200, "timed out");
+            Frames(1);
+            System.Threading.Thread.Sleep(16);
+        }
+    }
+
     /// <summary>Types lines as a player would, one frame each.</summary>
     protected static void Do(params string[] lines)
     {

@@ -1,4 +1,5 @@
 using System;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using Mirror;
@@ -118,5 +119,35 @@ public class ServerTests : GameTest
         Assert.False(NetworkServer.active || NetworkClient.active);
         Assert.Equal("Menu", SceneManager.GetActiveScene().name);
         Assert.True(File.Exists(Path.Combine(data, "world")));
+    }
+
+    [Fact]
+    public void PlayerInAnotherProcessJoinsPlacesChatsAndIsDroppedWhenTheServerStops()
+    {
+        Settings(s => s.serverPort = 17790);
+        Start("-launch", "DontLaunch");
+        bool started = false;
+        using Process server = Process.Start(new ProcessStartInfo("dotnet", new[] { typeof(CursorCraftStart).Assembly.Location, "-batchmode", "-nographics", "-datapath", data })
+            { RedirectStandardInput = true, RedirectStandardOutput = true });
+        try
+        {
+            server.OutputDataReceived += (sender, line) => started |= line.Data?.StartsWith("Server started") == true;
+            server.BeginOutputReadLine();
+            Until(() => started);
+
+            User.ChangeData(new UserData { name = "Zed", color = Color.green });
+            CCNetworkManager.JoinServer("localhost", 17790);
+            Until(() => World.instance && World.instance.clientLoaded && Chat.Contains("Welcome to the server, Zed!"));
+            BlockCoords cell = Point(0, 35);
+            Do("click 1");
+            Say("hi");
+            Until(() => World.instance.Client_GetBlock(cell) != null && Chat.Contains("<color=#00FF00><Zed> hi</color>"));
+
+            server.StandardInput.WriteLine("quit");
+            Until(() => SceneManager.GetActiveScene().name == "Menu");
+            server.WaitForExit();
+            Assert.Contains($"\"placedBy\":\"Zed\",\"coords\":{{\"x\":{cell.x},\"y\":{cell.y}}}", File.ReadAllText(Path.Combine(data, "world")));
+        }
+        finally { if (!server.HasExited) server.Kill(); }
     }
 }
