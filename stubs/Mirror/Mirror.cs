@@ -87,6 +87,7 @@ namespace Mirror
 
         readonly List<T> items = new List<T>();
         public Action<Operation, int, T, T> Callback;
+        string json; // the items as last written, until they change
 
         public int Count => items.Count;
         public T this[int index] => items[index];
@@ -94,6 +95,7 @@ namespace Mirror
         public void Add(T item)
         {
             items.Add(item);
+            json = null;
             Callback?.Invoke(Operation.OP_ADD, items.Count - 1, default, item);
         }
         public bool Remove(T item)
@@ -107,15 +109,17 @@ namespace Mirror
         {
             T item = items[index];
             items.RemoveAt(index);
+            json = null;
             Callback?.Invoke(Operation.OP_REMOVEAT, index, item, default);
         }
 
-        string ISyncList.Json => Net.Write(items.ToArray(), typeof(T[]));
+        string ISyncList.Json => json ??= Net.Write(items.ToArray(), typeof(T[]));
         /// <summary>A client takes the server's items: as they are at spawn, later by Remove and Add, firing Callback.</summary>
         void ISyncList.Load(string json, bool initial)
         {
             T[] now = (T[])Net.Read(json, typeof(T[]));
             if (initial) items.Clear();
+            this.json = null;
             int same = 0;
             while (same < items.Count && same < now.Length && Equals(items[same], now[same])) same++;
             while (items.Count > same) RemoveAt(items.Count - 1);
