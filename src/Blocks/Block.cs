@@ -28,8 +28,8 @@ public class Block : MonoBehaviour
 	public Collider2D collider;
 
     public bool canDestroy =>
-        Player.GetLocal().permissions.breakBlocks ||
-        (Player.GetLocal().permissions.breakOthersBlocks && Player.GetLocal().Username == data.placedBy);
+        Player.GetLocal().permissions.breakBlocks &&
+        (Player.GetLocal().permissions.breakOthersBlocks || Player.GetLocal().Username == data.placedBy);
 
     #region Static Functions
     public static bool Exists(string blockName) {

@@ -33,10 +33,10 @@ public abstract class GameTest : IDisposable
         File.WriteAllText(Path.Combine(data, "server_settings.json"), JsonUtility.ToJson(settings));
     }
 
-    protected void Permissions(string name, PlayerPermissions permissions) =>
+    protected void Permissions(string name, PlayerPermissions permissions, PlayerPermissions defaults = null) =>
         File.WriteAllText(Path.Combine(data, "player_permissions.json"), JsonUtility.ToJson(new PermissionSettings
         {
-            defaultPermissions = new PlayerPermissions(),
+            defaultPermissions = defaults ?? new PlayerPermissions(),
             playerSpecificPermissions = new List<PlayerSpecificPermissions> { new PlayerSpecificPermissions { playerName = name, permissions = permissions } }
         }));
 

@@ -57,6 +57,21 @@ public class PlayTests : GameTest
     }
 
     [Fact]
+    public void OtherPlayersBlocksBreakOnlyWithBreakOthersBlocks()
+    {
+        Permissions("Bob", new PlayerPermissions(), new PlayerPermissions { breakOthersBlocks = false });
+        Host();
+        BlockCoords bobs = Point(0, 35);
+        World.Cmd_PlaceBlock("Bob", Local.Toolbar[0].name, bobs);
+        Do("click 0", "");
+        Assert.NotNull(World.Client_GetBlock(bobs));
+        Assert.Contains("You cannot break other players' blocks.", Screen);
+        BlockCoords own = Point(2, 35);
+        Do("click 1", "click 0", "");
+        Assert.Null(World.Client_GetBlock(own));
+    }
+
+    [Fact]
     public void ToolbarSelectionWrapsAndHighlightsItsSlot()
     {
         Host();
@@ -134,6 +149,18 @@ public class PlayTests : GameTest
         Local.permissions.administrator = true;
         Say("/kick Ann");
         Assert.False(NetworkClient.active);
+    }
+
+    [Fact]
+    public void PermOnAPlayerWithoutAnEntryLeavesTheDefaults()
+    {
+        Permissions("Bob", new PlayerPermissions(), new PlayerPermissions { administrator = true });
+        Host();
+        Say("/perm Ann placeBlocks false");
+        PermissionSettings saved = JsonUtility.FromJson<PermissionSettings>(File.ReadAllText(Path.Combine(data, "player_permissions.json")));
+        Assert.True(saved.defaultPermissions.placeBlocks);
+        Assert.False(saved.playerSpecificPermissions.Single(p => p.playerName == "Ann").permissions.placeBlocks);
+        Assert.False(Local.permissions.placeBlocks);
     }
 
     [Fact]

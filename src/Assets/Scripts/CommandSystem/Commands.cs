@@ -49,6 +49,7 @@ public class Commands
             exec.SendMessageToPlayer("Invalid value");
             return;
         }
+        target.permissions = JsonUtility.FromJson<PlayerPermissions>(JsonUtility.ToJson(target.permissions));
         target.permissions.GetType().GetField(perm).SetValue(target.permissions, bool.Parse(val));
         PlayerSpecificPermissions playerPerms = PermissionManager.settings.playerSpecificPermissions.Where(x => x.playerName == target.Username).FirstOrDefault();
         if (playerPerms == null) {
