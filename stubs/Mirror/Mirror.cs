@@ -431,9 +431,10 @@ namespace Mirror
 
         internal static void Apply(NetworkBehaviour b, string[] state, bool initial)
         {
+            FieldInfo[] fields = Synced(b);
             for (int i = 0; i < state.Length; i += 2)
             {
-                FieldInfo f = Synced(b).First(s => s.Name == state[i]);
+                FieldInfo f = fields.First(s => s.Name == state[i]);
                 if (f.GetValue(b) is ISyncList list) list.Load(state[i + 1], initial);
                 else f.SetValue(b, Read(state[i + 1], f.FieldType));
             }
