@@ -168,6 +168,8 @@ public class PlayTests : GameTest
     {
         Host();
         Camera camera = Camera.main;
+        Do("key W x", "key Foo", "mouse 1", "");
+        Assert.Equal(new Vector3(0, 20, 0), camera.transform.position);
         Do("scroll 1", "scroll 1");
         Frames(120);
         Assert.Equal(5, camera.orthographicSize, 1);
