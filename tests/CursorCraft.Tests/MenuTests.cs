@@ -77,6 +77,18 @@ public class MenuTests : GameTest
     }
 
     [Fact]
+    public void ServerHistoryIsReadAtStartAndSavedBack()
+    {
+        Start("-launch", "DontLaunch");
+        string history = "{\"items\":[{\"iconData\":\"\",\"address\":\"example.org\"}]}";
+        PlayerPrefs.SetString("ServerHistory", history);
+        Start("-launch", "DontLaunch");
+        PlayerPrefs.SetString("ServerHistory", "{}");
+        ServerHistory.Save();
+        Assert.Equal(history, PlayerPrefs.GetString("ServerHistory"));
+    }
+
+    [Fact]
     public void MenuPagesSwitchAndFadeAndTheLinkOpens()
     {
         Start("-launch", "DontLaunch");

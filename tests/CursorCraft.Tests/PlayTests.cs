@@ -16,6 +16,7 @@ public class PlayTests : GameTest
         Permissions("Ann", new PlayerPermissions { breakBlocks = false, administrator = true });
         Start("-launch", "DontLaunch");
         User.ChangeData(new UserData { name = "Ann", color = Color.red });
+        User.data.name = "Ann!";
         bool loaded = false;
         Do("press Host");
         World.OnClientLoad.AddListener(() => loaded = true);
@@ -98,6 +99,8 @@ public class PlayTests : GameTest
         Say("hello");
         Assert.Equal("<color=#FF0000><Ann> hello</color>", Chat.Last());
         Assert.Contains("<Ann> hello", Screen);
+        Say("<b>hi");
+        Assert.Equal("<color=#FF0000><Ann> <noparse><</noparse>b>hi</color>", Chat.Last());
         ChatService.instance.SendPlayerMessage("Ann", new string('x', 400));
         Assert.Equal(350, Chat.Last().Length - "<color=#FF0000><Ann> </color>".Length);
 
@@ -127,8 +130,8 @@ public class PlayTests : GameTest
         Assert.Contains("(ADMIN) /kick", Chat.Last());
         Say("/dance");
         Assert.StartsWith("Command not found", Chat.Last());
-        Say("/w Ann psst");
-        Assert.Equal("<i>Ann whispers: psst</i>", Chat.Last());
+        Say("/w Ann <b>psst");
+        Assert.Equal("<i>Ann whispers: <noparse><</noparse>b>psst</i>", Chat.Last());
         Say("/w Bob psst");
         Assert.Equal("Player not found", Chat.Last());
         Say("/w Ann");

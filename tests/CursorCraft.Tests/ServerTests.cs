@@ -51,6 +51,20 @@ public class ServerTests : GameTest
     }
 
     [Fact]
+    public void BlocksBrokenWhileTheClientLoadsTheWorldAreNotMadeAgain()
+    {
+        Start("-launch", "DontLaunch");
+        Do("press Host");
+        Until(() => World.instance.loadProgress > 0);
+        World world = World.instance;
+        BlockCoords cell = Enumerable.Range(0, 1600).Select(i => new BlockCoords(i % 40 - 20, i / 40)).First(c => world.Server_GetBlock(c) != null && world.Client_GetBlock(c) == null);
+        world.Cmd_DestroyBlock("Bob", world.Server_GetBlock(cell));
+        Frames(10);
+        Assert.True(world.clientLoaded);
+        Assert.Null(world.Client_GetBlock(cell));
+    }
+
+    [Fact]
     public void WorldPlacesOnlyKnownBlocksOnFreeCellsInsideIt()
     {
         Settings(s => s.terrainGen.generateTerrain = false);
@@ -93,6 +107,7 @@ public class ServerTests : GameTest
         CCNetworkManager.JoinServer("localhost");
         Frames(2);
         Assert.Equal(1, JsonUtility.FromJson<ServerListResponse>(ListServer("list")).servers.Single().players);
+        CCNetworkManager.instance.OnServerDisconnect(new NetworkConnectionToClient { connectionId = 9 });
         NetworkManager.singleton.StopClient();
         Assert.Equal(0, JsonUtility.FromJson<ServerListResponse>(ListServer("list")).servers.Single().players);
         CursorCraftStart.Quit();
@@ -114,11 +129,16 @@ public class ServerTests : GameTest
     public void DisconnectStopsTheGameSavesTheWorldAndReturnsToTheMenu()
     {
         Host();
+        var oldChat = UIChatWidget.instance.MessageText;
         File.Delete(Path.Combine(data, "world"));
         Do("press Disconnect");
         Assert.False(NetworkServer.active || NetworkClient.active);
         Assert.Equal("Menu", SceneManager.GetActiveScene().name);
         Assert.True(File.Exists(Path.Combine(data, "world")));
+        Do("press Host");
+        Frames(90);
+        Say("again");
+        Assert.DoesNotContain("again", oldChat.text);
     }
 
     [Fact]

@@ -55,7 +55,8 @@ public class CCNetworkManager : NetworkManager
     }
 
     public override void OnServerDisconnect(NetworkConnection conn) {
-        ChatService.instance.Server_SendToEveryoneExcept(conn, Player.Find(conn).Username + " left the server");
+        Player player = Player.Find(conn);
+        if (player != null) ChatService.instance.Server_SendToEveryoneExcept(conn, player.Username + " left the server");
         if (serverListComm != null)
         {
             serverListComm.CurrentServerInfo.PlayerCount = NetworkServer.connections.Count;

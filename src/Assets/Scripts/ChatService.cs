@@ -55,11 +55,14 @@ public partial class ChatService : NetworkBehaviour
                     Server_SendMessageToClient(player.connectionToClient, "Command not found. Type \"help\" for a list of commands");
                 }
             } else {
-                Server_SendMessage($"<color=#{ColorUtility.ToHtmlStringRGB(player.PlayerColor)}><{player.Username}> {content}</color>");
+                Server_SendMessage($"<color=#{ColorUtility.ToHtmlStringRGB(player.PlayerColor)}><{player.Username}> {NoParse(content)}</color>");
                 Debug.Log(player.Username + " says: " + content);
             }
         }
     }
+
+    /// <summary>A player's text as it is typed: every '<' shown as a character, so it opens no rich-text tag.</summary>
+    public static string NoParse(string text) => text.Replace("<", "<noparse><</noparse>");
 
     [Server]
     public void Server_SendMessage(string content) {

@@ -5,8 +5,8 @@ public class DisconnectButton : MonoBehaviour
 {
     public void Disconnect()
     {
-        if (NetworkServer.active) FindObjectOfType<NetworkManager>().StopServer();
-        else if (NetworkClient.isHostClient) FindObjectOfType<NetworkManager>().StopHost();
+        if (NetworkClient.isHostClient) FindObjectOfType<NetworkManager>().StopHost();
+        else if (NetworkServer.active) FindObjectOfType<NetworkManager>().StopServer();
         else if (NetworkClient.active) FindObjectOfType<NetworkManager>().StopClient();
     }
 

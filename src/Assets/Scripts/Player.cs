@@ -121,10 +121,10 @@ public class Player : NetworkBehaviour
     {
         Username = User.ValidateName(username);
         PlayerColor = color;
-        permissions = PermissionManager.GetPlayerPermissions(username);
+        permissions = PermissionManager.GetPlayerPermissions(Username);
 
-        ChatService.instance.Server_SendMessageToClient(connectionToClient, "Welcome to the server, " + username + "!");
-        ChatService.instance.Server_SendToEveryoneExcept(connectionToClient, username + " joined the server");
+        ChatService.instance.Server_SendMessageToClient(connectionToClient, "Welcome to the server, " + Username + "!");
+        ChatService.instance.Server_SendToEveryoneExcept(connectionToClient, Username + " joined the server");
     }
 
     [Command]

@@ -22,8 +22,12 @@ public class PlayerCursor : MonoBehaviour
     {
         if (init)
         {
-            if (player != null)
+            if (player == null)
+            {
                 UICursorManager.instance.Cmd_RemovePlayer(pName);
+                init = false;
+                return;
+            }
 
             UpdatePosition(player.transform.position);
             UpdateVisual(player.isLocalPlayer ? "" : player.Username, player.PlayerColor);

@@ -1,6 +1,5 @@
+using System;
 using System.Collections.Generic;
-using System.Linq;
-using System.Text;
 using UnityEngine;
 
 public class ServerHistory
@@ -10,15 +9,22 @@ public class ServerHistory
     [RuntimeInitializeOnLoadMethod]
     static void Init()
     {
-        history = JsonUtility.FromJson<ServerHistoryItem[]>(PlayerPrefs.GetString("ServerHistory", "{}")).ToList();
+        history = JsonUtility.FromJson<ServerHistoryList>(PlayerPrefs.GetString("ServerHistory", "{}")).items;
     }
 
     public static void Save()
     {
-        PlayerPrefs.SetString("ServerHistory", JsonUtility.ToJson(history));
+        PlayerPrefs.SetString("ServerHistory", JsonUtility.ToJson(new ServerHistoryList { items = history }));
     }
 }
 
+[Serializable]
+class ServerHistoryList
+{
+    public List<ServerHistoryItem> items = new List<ServerHistoryItem>();
+}
+
+[Serializable]
 struct ServerHistoryItem
 {
     public string iconData;
@@ -27,7 +33,7 @@ struct ServerHistoryItem
         get
         {
             Texture2D t = new Texture2D(64, 64);
-            t.LoadRawTextureData(Encoding.ASCII.GetBytes(iconData));
+            t.LoadRawTextureData(Convert.FromBase64String(iconData));
             t.Apply();
             return t;
         }
@@ -36,7 +42,7 @@ struct ServerHistoryItem
 
     public ServerHistoryItem(Texture2D tex, string addr)
     {
-        iconData = Encoding.UTF8.GetString(tex.GetRawTextureData());
+        iconData = Convert.ToBase64String(tex.GetRawTextureData());
         address = addr;
     }
 }

@@ -22,6 +22,7 @@ public class World : NetworkBehaviour
     [HideInInspector] public bool clientLoaded;
     [HideInInspector] public float loadProgress;
     public Dictionary<BlockCoords, Block> clientBlocks = new Dictionary<BlockCoords, Block>();
+    HashSet<BlockCoords> destroyedWhileLoading = new HashSet<BlockCoords>();
 
     Dictionary<BlockCoords, BlockData> serverBlocks = new Dictionary<BlockCoords, BlockData>();
     WorldData worldData;
@@ -102,6 +103,7 @@ public class World : NetworkBehaviour
         foreach (Block block in clientBlocks.Values)
             if (block != null) Destroy(block.gameObject);
         clientBlocks.Clear();
+        destroyedWhileLoading.Clear();
 
         Cmd_RequestWorld();
     }
@@ -124,7 +126,8 @@ public class World : NetworkBehaviour
         // The world arrives over the network: the first blocks are made on the next frame.
         yield return null;
         for (int i = 0; i < blocks.Length; i++) {
-            Client_MakeBlock(blocks[i]);
+            // Cells that RPCs broke or filled while the world was loading stay as the RPCs left them.
+            if (!destroyedWhileLoading.Contains(blocks[i].coords) && !clientBlocks.ContainsKey(blocks[i].coords)) Client_MakeBlock(blocks[i]);
             loadProgress = (float)(i + 1) / blocks.Length;
             if ((i + 1) % blocksPerFrame == 0) yield return null;
         }
@@ -151,6 +154,7 @@ public class World : NetworkBehaviour
 
     [ClientRpc]
     void Rpc_DestroyBlock(BlockCoords coords) {
+        if (!clientLoaded) destroyedWhileLoading.Add(coords);
         Block block = Client_GetBlock(coords);
         if (block == null) return;
         clientBlocks.Remove(coords);

@@ -1,4 +1,5 @@
 using UnityEngine;
+using UnityEngine.Events;
 using TMPro;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
@@ -43,7 +44,7 @@ public class UIChatWidget : MonoBehaviour
     void Start()
     {
         MessageText.text = "";
-        ChatService.OnReceiveMessage.AddListener((string message, bool fx) =>
+        ChatService.OnReceiveMessage.AddListener(onReceiveMessage = (string message, bool fx) =>
         {
             hideDelayTimer = 3;
 
@@ -60,6 +61,12 @@ public class UIChatWidget : MonoBehaviour
                 LayoutRebuilder.ForceRebuildLayoutImmediate(layouts[i].GetComponent<RectTransform>());
             }
         });
+    }
+
+    UnityAction<string, bool> onReceiveMessage;
+    void OnDestroy()
+    {
+        ChatService.OnReceiveMessage.RemoveListener(onReceiveMessage);
     }
 
     void Update()

@@ -12,7 +12,7 @@ public class Commands
         {
             string msgToSend = string.Join(' ', exec.args.ToList().GetRange(2, exec.args.Length - 2).ToArray());
             if (!string.IsNullOrEmpty(msgToSend))
-                ChatService.instance.Server_SendMessageToClient(target.connectionToClient, $"<i>{exec.player.Username} whispers: {msgToSend}</i>");
+                ChatService.instance.Server_SendMessageToClient(target.connectionToClient, $"<i>{exec.player.Username} whispers: {ChatService.NoParse(msgToSend)}</i>");
             else ChatService.instance.Server_SendMessageToClient(exec.connection, "Message cannot be blank");
         } else ChatService.instance.Server_SendMessageToClient(exec.connection, "Player not found");
     }

@@ -13,16 +13,17 @@ public class MinimapRenderer : MonoBehaviour
 
     private void Awake()
     {
-        if (World.instance && World.instance.clientLoaded)
-        {
-            UpdateMinimap();
-        }
-        World.OnClientLoad.AddListener(() =>
+        UnityAction onLoad = () =>
         {
             MinimapUI.rectTransform.sizeDelta = new Vector2(MinimapUI.rectTransform.sizeDelta.y * aspect, MinimapUI.rectTransform.sizeDelta.y);
             texture = new Texture2D((int)MinimapUI.rectTransform.rect.width, (int)MinimapUI.rectTransform.rect.height);
             InvokeRepeating("UpdateMinimap", 0, updateDelay);
-        });
+        };
+        if (World.instance && World.instance.clientLoaded)
+        {
+            onLoad();
+        }
+        World.OnClientLoad.AddListener(onLoad);
     }
 
     float aspect
