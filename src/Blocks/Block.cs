@@ -12,7 +12,7 @@ public class Block : MonoBehaviour
     public string blockName;
     public string friendlyName;
     public Color minimapColor;
-    [Range(0,10)]
+    [Range(0, MAX_BLAST_RESISTANCE)]
     public int blastResistance;
 
     [Header("Visual")]

@@ -50,7 +50,7 @@ public partial class ChatService : NetworkBehaviour
         content = content.Substring(0, Math.Min(350, content.Length));
 
         if (player.permissions.sendChatMessage) {
-            if (content.StartsWith("/")) {
+            if (content.StartsWith(CommandService.CMD_PREFIX)) {
                 if (!CommandService.ExecuteCommand(player, content)) {
                     Server_SendMessageToClient(player.connectionToClient, "Command not found. Type \"help\" for a list of commands");
                 }

@@ -32,7 +32,7 @@ struct ServerHistoryItem
     {
         get
         {
-            Texture2D t = new Texture2D(64, 64);
+            Texture2D t = new Texture2D(Constants.SERVER_THUMBNAIL_SIZE, Constants.SERVER_THUMBNAIL_SIZE);
             t.LoadRawTextureData(Convert.FromBase64String(iconData));
             t.Apply();
             return t;

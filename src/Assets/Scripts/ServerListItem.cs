@@ -22,9 +22,9 @@ public class ServerListItem : MonoBehaviour
         this.details = details;
         details.ip = details.ip.Replace("::ffff:", "");
 
-        Texture2D tex = new Texture2D(64, 64);
+        Texture2D tex = new Texture2D(Constants.SERVER_THUMBNAIL_SIZE, Constants.SERVER_THUMBNAIL_SIZE);
         Graphics.ConvertTexture(DefaultThumbnail, tex);
-        tex.Resize(64, 64);
+        tex.Resize(Constants.SERVER_THUMBNAIL_SIZE, Constants.SERVER_THUMBNAIL_SIZE);
         try
         {
             byte[] encodedImage = System.Convert.FromBase64String(details.extras);
