@@ -4,7 +4,7 @@ using Mirror;
 using UnityEngine;
 using UnityEngine.Events;
 
-public partial class ChatService : NetworkBehaviour
+public class ChatService : NetworkBehaviour
 {
     readonly SyncList<string> GlobalChatLogs = new SyncList<string>();
 

@@ -179,7 +179,6 @@ public class Player : NetworkBehaviour
 
     void Input_BreakBlock()
     {
-        Vector3 worldPoint = Camera.main.ScreenToWorldPoint(Input.mousePosition);
         BlockCoords origin = new BlockCoords((int)Mathf.Round(transform.position.x), (int)Mathf.Round(transform.position.y));
         BlockCoords[] coords = BrushSize == 1 ? new BlockCoords[] { origin } : PixelHelper.DrawCircleBlockCoords(origin, BrushSize * 2).ToArray();
 

@@ -4,7 +4,7 @@ using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using Mirror;
 
-public partial class UICursorManager : NetworkBehaviour
+public class UICursorManager : NetworkBehaviour
 {
     public PlayerCursor CursorTemplate;
     public readonly SyncList<string> players = new SyncList<string>();

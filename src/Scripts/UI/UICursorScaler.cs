@@ -7,7 +7,7 @@ public class UICursorScaler : MonoBehaviour
 
     void Update()
     {
-        float scale = ((float)Screen.width) / ((float)Screen.height) / Screen.width * (Camera.main.orthographicSize * (ReferenceCanvasSize / ReferenceCameraSize));
+        float scale = (float)Screen.width / Screen.height / Screen.width * (Camera.main.orthographicSize * (ReferenceCanvasSize / ReferenceCameraSize));
         transform.localScale = new Vector3(scale, scale, 1);
     }
 }

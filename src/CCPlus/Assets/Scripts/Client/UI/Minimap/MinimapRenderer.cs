@@ -27,11 +27,11 @@ public class MinimapRenderer : MonoBehaviour
     }
 
     float aspect
-        => (float)World.instance.worldWidth / (float)World.instance.worldHeight;
+        => (float)World.instance.worldWidth / World.instance.worldHeight;
 
     public void UpdateMinimap()
     {
-        float amount = (float)texture.width / (float)World.instance.worldWidth;
+        float amount = (float)texture.width / World.instance.worldWidth;
 
         Color[] colors = texture.GetPixels();
         for (int i = 0; i < colors.Length; i++)
